@@ -90,10 +90,14 @@ namespace UnInstaller
             {
                 string userProgFilesLoc = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
                 userProgFilesLoc = Path.Combine(userProgFilesLoc, "Norvanor Painter");
-                // A recursive delete throws if the folder is missing. That also skips the
-                // all-users delete below, which is in the same block.
                 Directory.Delete(userProgFilesLoc , true);
+            }
+            catch (Exception)
+            {
+            }
 
+            try
+            {
                 //Delete for all the users.
                 StringBuilder common = new StringBuilder(512);
                 SHGetSpecialFolderPath(IntPtr.Zero, common, CSIDL.COMMON_PROGRAMS, false);

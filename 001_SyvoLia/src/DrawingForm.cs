@@ -1151,6 +1151,7 @@ namespace SyvoLia
 				PenMovesSound.PlayLooping();
 
 				pointsQueue.Add(new PointF(e.X, e.Y));
+				_last_point = pointsQueue[0];
 
 				PutPoint(pointsQueue[0]);
 				_start_curve = true;
@@ -1167,8 +1168,6 @@ namespace SyvoLia
 				_start_curve = false;
 				try
 				{
-					// _last_point belongs to the last segment drawn. After a short click with no
-					// segment, it still holds the end point of the previous stroke.
 					PutPoint(_last_point);
 					_path = null;
 				}

@@ -1,0 +1,7 @@
+namespace SyvoLia
+{
+	public interface ICustomTranslatedUI
+	{
+		void OnTranslated(InterfaceLanguage language);
+	}
+}

@@ -1,0 +1,9 @@
+namespace SyvoLia
+{
+	public enum InterfaceLanguage
+	{
+		English,
+		German,
+		Spanish
+	}
+}

@@ -1,0 +1,6 @@
+namespace SyvoLia
+{
+	public class LocalizedControl
+	{
+	}
+}

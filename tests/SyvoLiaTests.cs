@@ -128,10 +128,13 @@ namespace Tests
 		{
 			MainForm main = Start();
 			DrawingForm form = DrawingForm.CurrentDrawingForm;
+			bool disposedWhileClosing = true;
+			form.Closing += (sender, e) => disposedWhileClosing = form.IsDisposed;
 
 			form.SendKeyDown(Keys.Alt | Keys.D4);
 			Pump(() => main.IsDisposed);
 
+			Assert.False(disposedWhileClosing);
 			Assert.True(form.IsDisposed);
 			Assert.True(main.IsDisposed);
 		}

@@ -35,6 +35,7 @@ namespace Tests
             Assert.False(File.Exists(commonLink));
             Assert.False(Directory.Exists(commonFolder));
             Assert.False(Directory.Exists(userFolder));
+            Assert.False(Directory.Exists(settingsKey));
 
             // Without the user's folder, the all-users folder still goes.
             MakeFile(common, "Crayens Painter", "Paint for kids.lnk");
@@ -46,14 +47,15 @@ namespace Tests
         [Fact]
         public void UserIdIsKeptOnceStored()
         {
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(Program.APPLICATION_REG_KEY);
-            object before = key.GetValue("uid");
+            // Under Mono, closing a key closes every handle open on it, and the generator closes
+            // its own: each step opens the key anew.
+            object before = Settings().GetValue("uid");
             try
             {
-                key.SetValue("uid", "stored");
+                Settings().SetValue("uid", "stored");
                 Assert.Equal("stored", new UIDGenerator().GenerateUserID());
 
-                key.DeleteValue("uid");
+                Settings().DeleteValue("uid");
                 string made = new UIDGenerator().GenerateUserID();
                 Assert.Matches("^[0-9a-f]+$", made);
                 Assert.Equal(made, new UIDGenerator().GenerateUserID());
@@ -62,13 +64,18 @@ namespace Tests
             {
                 if (before != null)
                 {
-                    key.SetValue("uid", before);
+                    Settings().SetValue("uid", before);
                 }
                 else
                 {
-                    key.DeleteValue("uid", false);
+                    Settings().DeleteValue("uid", false);
                 }
             }
+        }
+
+        private static RegistryKey Settings()
+        {
+            return Registry.CurrentUser.CreateSubKey(Program.APPLICATION_REG_KEY);
         }
 
         private static string MakeFile(string folder, string subFolder, string name)

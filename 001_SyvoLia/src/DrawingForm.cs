@@ -446,6 +446,19 @@ namespace SyvoLia
 			drawingGraphics.DrawPath(pen100, gpath);
 			drawingGraphics.DrawPath(pen180, gpath);
 
+			pen50.Dispose();
+			pen70.Dispose();
+			pen100.Dispose();
+			pen180.Dispose();
+
+			dalpha50.Dispose();
+			dalpha70.Dispose();
+			dalpha100.Dispose();
+			dalpha180.Dispose();
+
+			gpv.Dispose();
+			gpath.Dispose();
+			drawingGraphics.Dispose();
 
 			#endregion
 		}
@@ -470,10 +483,10 @@ namespace SyvoLia
 
 		bool IMessageFilter.PreFilterMessage(ref Message m)
 		{
-			// The low word of WParam holds the virtual-key code. Print Screen is swallowed and the
-			// clipboard is emptied, and every other message passes through.
+			// For key messages the low word of WParam holds the virtual-key code. Print Screen is
+			// swallowed and the clipboard is emptied, and every other message passes through.
 			Keys keyCode = (Keys)((int)m.WParam & 0xffff);
-			if (keyCode == Keys.Snapshot)
+			if (keyCode == Keys.Snapshot && (m.Msg == WM_KEYDOWN || m.Msg == WM_KEYUP || m.Msg == WM_SYSKEYDOWN || m.Msg == WM_SYSKEYUP))
 			{
 				Clipboard.Clear();
 				return true;
@@ -587,9 +600,9 @@ namespace SyvoLia
 						break;
 				}
 
-				// FromLTRB excludes the right and bottom edges, so the last column and row that
-				// were found fall outside the crop.
-				srcRect = Rectangle.FromLTRB(xMin, yMin, xMax, yMax);
+				// FromLTRB excludes the right and bottom edges, so one is added to keep the last
+				// column and row that were found.
+				srcRect = Rectangle.FromLTRB(xMin, yMin, xMax + 1, yMax + 1);
 			}
 			finally
 			{
@@ -649,6 +662,9 @@ namespace SyvoLia
 		}
 		private int iChar;
 		private const int WM_KEYDOWN = 0x100;
+		private const int WM_KEYUP = 0x101;
+		private const int WM_SYSKEYDOWN = 0x104;
+		private const int WM_SYSKEYUP = 0x105;
 
 		private bool WinKeyPressed;
 
@@ -676,8 +692,7 @@ namespace SyvoLia
 				System.Drawing.Printing.PageSettings p = new System.Drawing.Printing.PageSettings();
 				p.Landscape = true;
 				printDoc.DefaultPageSettings = p;
-				// A new PrintPage handler is attached on every hotkey, so after n prints a single
-				// page is drawn n times.
+				printDoc.PrintPage -= new PrintPageEventHandler(printDoc_PrintPage);
 				printDoc.PrintPage += new PrintPageEventHandler(printDoc_PrintPage);
 				try
 				{
@@ -787,12 +802,16 @@ namespace SyvoLia
 			// Width - 30 and Height - 26 leave a 15-pixel side margin and a 13-pixel top and
 			// bottom margin, matching the padding constants.
 			maskG.DrawImage(bmp, new Rectangle(DrawingPanelPaddingX, 13, Width - 30, Height - 26));
+			maskG.Dispose();
+			bmp.Dispose();
 
 			// Pixels of this exact colour become transparent, so the form background shows through
 			// around the paper.
 			mask.MakeTransparent(Color.FromArgb(156, 102, 66));
 
+			Image oldSheet = mDrawingPanel.Image;
 			mDrawingPanel.Image = mask;
+			oldSheet.Dispose();
 
 			if (Animator.Animator.IsHigherWinXP())
 			{
@@ -825,10 +844,6 @@ namespace SyvoLia
 			PenMovesSound.Dispose();
 			PageMovesSound.Dispose();
 
-			// The form is disposed here, before base.OnClosing runs, so the parent form is closed
-			// afterwards from a form that is already disposed.
-			base.Dispose();
-
 			if (!mCloseOnNewPage && parentForm != null)
 			{
 				this.Cursor = Cursors.Default;
@@ -836,6 +851,8 @@ namespace SyvoLia
 				parentForm.Close();
 			}
 			base.OnClosing(e);
+
+			base.Dispose();
 		}
 
 		private void BuildUnfoldCache()

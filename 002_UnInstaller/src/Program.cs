@@ -135,7 +135,14 @@ namespace UnInstaller
             Thread.Sleep(1000);
             // The user ID is read while the settings key below still exists. Deleting the key
             // first would make GenerateUserID create a new ID and write the key back.
-            VisitUninstallationLink();
+            try
+            {
+                VisitUninstallationLink();
+            }
+            catch (Exception exLink)
+            {
+                Console.WriteLine(exLink.Message);
+            }
 
             try
             {
@@ -149,6 +156,13 @@ namespace UnInstaller
             try
             {
                 Process.GetCurrentProcess().CancelOutputRead();
+            }
+            catch (Exception)
+            {
+            }
+
+            try
+            {
                 Process.GetCurrentProcess().CloseMainWindow();
                 // Kill ends the process here, so the sleep after this block is reached only if one
                 // of these calls throws.

@@ -24,6 +24,10 @@ namespace UnInstaller
                 return uid;
             }
             catch (Exception){}
+            finally
+            {
+                key.Close();
+            }
             
             string nuid = Guid.NewGuid().ToString();
             nuid = nuid.Replace("}", "");
@@ -34,7 +38,7 @@ namespace UnInstaller
 
             if (nuid.Length > 30)
             {
-                nuid = nuid.PadLeft(30);
+                nuid = nuid.Substring(0, 30);
             }
 
             _SaveUserID(nuid);
@@ -46,6 +50,7 @@ namespace UnInstaller
         {
             RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Norvanor");
             key.SetValue("uid", id);
+            key.Close();
         }
     }
 }

@@ -100,7 +100,7 @@ namespace SyvoLia
 			}
 			else if (e.KeyCode == Keys.D4 && e.Alt)
 			{
-				Trace.WriteLine(string.Format("Exit from Drawing Form"));
+				Trace.WriteLine("Exit from Drawing Form");
 				e.Handled = true;
 				this.Close();
 				return;
@@ -670,15 +670,15 @@ namespace SyvoLia
 
 		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
-			// Virtual-key codes 91 and 92 are the left and right Windows keys. While one of them
-			// was the last key pressed, the print hotkey is ignored.
+			// While the left or right Windows key was the last key pressed, the print hotkey is
+			// ignored.
 			if (m.Msg == WM_KEYDOWN)
 			{
 				iChar = m.WParam.ToInt32();
 				switch (iChar)
 				{
-					case 91:
-					case 92:
+					case (int)Keys.LWin:
+					case (int)Keys.RWin:
 						WinKeyPressed = true;
 						break;
 					default:
@@ -801,7 +801,7 @@ namespace SyvoLia
 			maskG = Graphics.FromImage(mask);
 			// Width - 30 and Height - 26 leave a 15-pixel side margin and a 13-pixel top and
 			// bottom margin, matching the padding constants.
-			maskG.DrawImage(bmp, new Rectangle(DrawingPanelPaddingX, 13, Width - 30, Height - 26));
+			maskG.DrawImage(bmp, new Rectangle(DrawingPanelPaddingX, DrawingPanelPaddingY, Width - 30, Height - 26));
 			maskG.Dispose();
 			bmp.Dispose();
 
@@ -882,7 +882,7 @@ namespace SyvoLia
 				GraphicsPath gt = new GraphicsPath();
 				// nw runs from 14/14 down to 2/14 as the corner shrinks. The polygon removes the
 				// folded-over triangle, and the corner image is drawn scaled by nw into that gap.
-				float nw = (((float)(UnfoldSteps - i)) / 14f);
+				float nw = (float)(UnfoldSteps - i) / UnfoldSteps;
 				gt.AddPolygon(new PointF[]
                 {
                     new Point(0, 0),

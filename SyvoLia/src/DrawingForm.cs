@@ -263,7 +263,7 @@ namespace SyvoLia
 
 		private void UpdateDrawingPanel()
 		{
-			#region GegerateGraphics
+			#region GenerateGraphics
 			Image canvas = mDrawingPanel.Image;
             
 			Graphics drawingGraphics = mDrawingPanel.CreateGraphics();
@@ -386,7 +386,7 @@ namespace SyvoLia
 		/// </summary>
 		private void PutPoint(PointF point)
 		{
-			#region GegerateGraphics
+			#region GenerateGraphics
 
 			Graphics drawingGraphics = mDrawingPanel.CreateGraphics();
             
@@ -872,18 +872,18 @@ namespace SyvoLia
 			mCornerPosX = 0;
 			mCornerPosY = height - mCornerHeight;
 
-			Bitmap mCornerbmptemp = Resources.PaperSheetCorner;
+			Bitmap cornerBmp = Resources.PaperSheetCorner;
 
 			for (int i = 0; i < UnfoldSteps - 1; i++)
 			{
-				Bitmap bmptemp1 = new Bitmap(mCornerWidth, mCornerHeight);
-				Graphics ntemp = Graphics.FromImage(bmptemp1);
+				Bitmap frame = new Bitmap(mCornerWidth, mCornerHeight);
+				Graphics frameG = Graphics.FromImage(frame);
 
-				GraphicsPath gt = new GraphicsPath();
+				GraphicsPath clip = new GraphicsPath();
 				// nw runs from 14/14 down to 2/14 as the corner shrinks. The polygon removes the
 				// folded-over triangle, and the corner image is drawn scaled by nw into that gap.
 				float nw = (float)(UnfoldSteps - i) / UnfoldSteps;
-				gt.AddPolygon(new PointF[]
+				clip.AddPolygon(new PointF[]
                 {
                     new Point(0, 0),
                     new Point(mCornerWidth, 0),
@@ -892,22 +892,22 @@ namespace SyvoLia
                     new PointF(0, mCornerHeight - mCornerHeight * nw),
                     new Point(0, 0),
                 });
-				ntemp.SetClip(gt);
+				frameG.SetClip(clip);
 
-				ntemp.DrawImage(bmp, new Rectangle(-mCornerPosX, -mCornerPosY, width, height));
-				ntemp.DrawImage(mCornerbmptemp, new RectangleF(0, -(height * nw) + mCornerHeight, width * nw, height * nw));
+				frameG.DrawImage(bmp, new Rectangle(-mCornerPosX, -mCornerPosY, width, height));
+				frameG.DrawImage(cornerBmp, new RectangleF(0, -(height * nw) + mCornerHeight, width * nw, height * nw));
 
-				ntemp.Dispose();
+				frameG.Dispose();
 
-				mUnfoldCached[i] = bmptemp1;
+				mUnfoldCached[i] = frame;
 
 			}
 
 			// The last frame is the plain, unfolded sheet corner.
-			Bitmap bmptemp = new Bitmap(mCornerWidth, mCornerHeight);
-			Graphics g = Graphics.FromImage(bmptemp);
+			Bitmap lastFrame = new Bitmap(mCornerWidth, mCornerHeight);
+			Graphics g = Graphics.FromImage(lastFrame);
 			g.DrawImage(bmp, new Rectangle(-mCornerPosX, -mCornerPosY, width, height));
-			mUnfoldCached[UnfoldSteps - 1] = bmptemp;
+			mUnfoldCached[UnfoldSteps - 1] = lastFrame;
 
 			mUnfoldTimer.Interval = 50;
 			mUnfoldTimer.Tick += mUnfoldTimer_Tick;

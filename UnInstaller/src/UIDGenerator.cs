@@ -14,14 +14,12 @@ namespace UnInstaller
             // CreateSubKey opens the key or creates it, so a first run still has a key to read and
             // write.
             RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Norvanor");
-            string uid = String.Empty;
 
             try
             {
                 // When "uid" is absent GetValue returns null and ToString throws; the empty catch
                 // then falls through to generate and store a new ID.
-                uid = key.GetValue("uid").ToString();
-                return uid;
+                return key.GetValue("uid").ToString();
             }
             catch (Exception){}
             finally
